@@ -1,7 +1,5 @@
 // Stand-in for the interop assembly of the MIDAS type library (Delphi's midas.dll on Windows), which
 // no package registry serves: the seven IAppServer members that KRlIxnonor implements, nothing else.
-using System;
-
 namespace Midas
 {
 	/// <summary>

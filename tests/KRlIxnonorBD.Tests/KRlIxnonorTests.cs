@@ -19,6 +19,7 @@ namespace KRlIxnonorBD.Tests
 		public readonly string Puerto;
 		readonly List<string> lineas = new List<string>();
 		Process proceso;
+		KRlIxnonor compartido;
 		
 		public Servidor()
 		{
@@ -58,6 +59,15 @@ namespace KRlIxnonorBD.Tests
 		}
 		
 		/// <summary>
+		/// One bridge logged in as ana, shared by the tests of a class: every new session is a
+		/// chance for Mono's net.tcp listener to leave a connection unserved.
+		/// </summary>
+		public KRlIxnonor Compartido
+		{
+			get { return compartido ?? (compartido = Conectar("ana")); }
+		}
+		
+		/// <summary>
 		/// A bridge as a desktop client holds it after Set_Appserver and ProgramLogin.
 		/// </summary>
 		public KRlIxnonor Conectar(string usuario)
@@ -77,7 +87,7 @@ namespace KRlIxnonorBD.Tests
 		}
 	}
 	
-	public class KRlIxnonorTests : IClassFixture<Servidor>, IDisposable
+	public class KRlIxnonorTests : IClassFixture<Servidor>
 	{
 		readonly Servidor servidor;
 		readonly KRlIxnonor bridge;
@@ -86,12 +96,7 @@ namespace KRlIxnonorBD.Tests
 		public KRlIxnonorTests(Servidor servidor)
 		{
 			this.servidor = servidor;
-			bridge = servidor.Conectar("ana");
-		}
-		
-		public void Dispose()
-		{
-			bridge.Dispose();
+			bridge = servidor.Compartido;
 		}
 		
 		/// <summary>
@@ -188,8 +193,9 @@ namespace KRlIxnonorBD.Tests
 		[Fact]
 		public void Dispose_CierraElCanal()
 		{
-			bridge.Dispose();
-			Assert.Contains("ObjectDisposedException", Assert.Throws<COMException>(() => bridge.BuscarFechaServidor()).Message);
+			KRlIxnonor propio = servidor.Conectar("ana");
+			propio.Dispose();
+			Assert.Contains("ObjectDisposedException", Assert.Throws<COMException>(() => propio.BuscarFechaServidor()).Message);
 		}
 	}
 	
