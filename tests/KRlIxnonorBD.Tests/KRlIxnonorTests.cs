@@ -19,7 +19,6 @@ namespace KRlIxnonorBD.Tests
 		public readonly string Puerto;
 		readonly List<string> lineas = new List<string>();
 		Process proceso;
-		KRlIxnonor compartido;
 		
 		public Servidor()
 		{
@@ -59,15 +58,6 @@ namespace KRlIxnonorBD.Tests
 		}
 		
 		/// <summary>
-		/// One bridge logged in as ana, shared by the tests of a class: every new session is a
-		/// chance for Mono's net.tcp listener to leave a connection unserved.
-		/// </summary>
-		public KRlIxnonor Compartido
-		{
-			get { return compartido ?? (compartido = Conectar("ana")); }
-		}
-		
-		/// <summary>
 		/// A bridge as a desktop client holds it after Set_Appserver and ProgramLogin.
 		/// </summary>
 		public KRlIxnonor Conectar(string usuario)
@@ -87,7 +77,7 @@ namespace KRlIxnonorBD.Tests
 		}
 	}
 	
-	public class KRlIxnonorTests : IClassFixture<Servidor>
+	public class KRlIxnonorTests : IClassFixture<Servidor>, IDisposable
 	{
 		readonly Servidor servidor;
 		readonly KRlIxnonor bridge;
@@ -96,7 +86,12 @@ namespace KRlIxnonorBD.Tests
 		public KRlIxnonorTests(Servidor servidor)
 		{
 			this.servidor = servidor;
-			bridge = servidor.Compartido;
+			bridge = servidor.Conectar("ana");
+		}
+		
+		public void Dispose()
+		{
+			bridge.Dispose();
 		}
 		
 		/// <summary>
@@ -193,9 +188,8 @@ namespace KRlIxnonorBD.Tests
 		[Fact]
 		public void Dispose_CierraElCanal()
 		{
-			KRlIxnonor propio = servidor.Conectar("ana");
-			propio.Dispose();
-			Assert.Contains("ObjectDisposedException", Assert.Throws<COMException>(() => propio.BuscarFechaServidor()).Message);
+			bridge.Dispose();
+			Assert.Contains("ObjectDisposedException", Assert.Throws<COMException>(() => bridge.BuscarFechaServidor()).Message);
 		}
 	}
 	
