@@ -25,6 +25,11 @@ namespace AppServer
 		string usuario;
 		string empresa;
 		
+		static ServidorKactus()
+		{
+			conexion.Open();
+		}
+		
 		/// <summary>
 		/// Prints the call's line and refuses every call but ProgramLogin before a login.
 		/// </summary>
@@ -54,8 +59,6 @@ namespace AppServer
 		{
 			lock (conexion)
 			{
-				if (conexion.State != System.Data.ConnectionState.Open)
-					conexion.Open();
 				try
 				{
 					using (SqliteCommand comando = new SqliteCommand(sql, conexion))
@@ -160,12 +163,13 @@ namespace AppServer
 			Registrar("ProgramLogin", pDataIN);
 			pDataOUT = null;
 			pStError = "";
-			if (Convert.ToString(pDataIN.FirstOrDefault()) == "")
+			string pedido = Convert.ToString(pDataIN.FirstOrDefault());
+			if (pedido == "")
 			{
 				pStError = "Falta el usuario";
 				return 1;
 			}
-			usuario = Convert.ToString(pDataIN[0]);
+			usuario = pedido;
 			pDataOUT = new object[] { usuario };
 			return 0;
 		}
