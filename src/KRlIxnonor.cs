@@ -69,14 +69,10 @@ namespace KRlIxnonorBD
 				else
 					return AS_ApplyUpdates;
 			}
-			catch (TimeoutException)
+			catch (TimeoutException e)
 			{
-				InicializaServer();
-				AS_ApplyUpdates = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-				if (AS_ApplyUpdates == null)
-					return DBNull.Value;
-				else
-					return AS_ApplyUpdates;
+				// Not retried: the server may already have applied the delta.
+				throw new COMException(e.GetType().FullName + Message);
 			}
 			catch (Exception exc)
 			{
@@ -166,7 +162,7 @@ namespace KRlIxnonorBD
 			}
 			catch (TimeoutException e)
 			{
-				// Unlike the methods above, a timeout here is not retried and is reported as an
+				// Unlike AS_GetRecords, a timeout here is not retried and is reported as an
 				// expired-session error.
 				throw new COMException(e.GetType().FullName + Message);
 			}
@@ -509,14 +505,10 @@ namespace KRlIxnonorBD
 				pDataOUT = (Object) pArrDataOUT;
 				return iRes;
 			}
-			catch (TimeoutException)
+			catch (TimeoutException e)
 			{
-				InicializaServer();
-				Object[] aDataIN = (Object[]) pDataIN;
-				object[] pArrDataOUT;
-				Int32 iRes = com.EjecutarSQL(aDataIN, out pArrDataOUT, out pStError);
-				pDataOUT = (Object) pArrDataOUT;
-				return iRes;
+				// Not retried: the server may already have run the SQL.
+				throw new COMException(e.GetType().FullName + "  " + Message);
 			}
 			catch (Exception e)
 			{
@@ -545,7 +537,8 @@ namespace KRlIxnonorBD
 		{
 			g_valueA = valueA;
 			g_valueB = valueB;
-			// Replaces the channel without closing the old one.
+			// The old channel is closed, or aborted when faulted, before it is replaced.
+			Dispose();
 			com = new KactusDiscovery.ServiceWrapper<IKactusService>(valueA, valueB).Channel;
 		}
 		

@@ -4,7 +4,9 @@ using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using System.Threading;
 using Xunit;
 
@@ -200,17 +202,33 @@ namespace KRlIxnonorBD.Tests
 		{
 			using (Servidor servidor = new Servidor())
 			{
-				KRlIxnonor sql = servidor.Conectar("ana"), registros = servidor.Conectar("ana"), fecha = servidor.Conectar("ana"), rechazado = servidor.Conectar("");
+				KRlIxnonor registros = servidor.Conectar("ana"), fecha = servidor.Conectar("ana"), rechazado = servidor.Conectar("");
 				servidor.Reiniciar();
-				object datos;
-				string error;
-				Assert.Equal(0, sql.EjecutarSQL(new object[] { "select ?", 5 }, out datos, out error));
-				Assert.Equal(new object[] { 5L }, (object[]) ((object[]) datos).Single());
 				int recs;
 				object parametros = DBNull.Value, propietario = null;
 				Assert.Single((object[]) registros.AS_GetRecords("", -1, out recs, 0, "select 7", ref parametros, ref propietario));
 				Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(() => fecha.BuscarFechaServidor()).Message);
-				Assert.Equal("Falta el usuario", Assert.Throws<COMException>(() => rechazado.EjecutarSQL(new object[] { "select 1" }, out datos, out error)).Message);
+				Assert.Equal("Falta el usuario", Assert.Throws<COMException>(() => rechazado.AS_GetRecords("", -1, out recs, 0, "select 1", ref parametros, ref propietario)).Message);
+			}
+		}
+		
+		[Fact]
+		public void EscriturasQueVencenElTiempo_NoSeRepiten()
+		{
+			using (Servidor servidor = new Servidor())
+			{
+				KRlIxnonor sql = servidor.Conectar("ana"), midas = servidor.Conectar("ana"), lector = servidor.Conectar("ana");
+				object datos, propietario = null;
+				string error;
+				int errores;
+				// Each insert into these tables runs for seconds; the writers' channels give up after one.
+				lector.EjecutarSQL(new object[] { "create view despacio as with recursive c(x) as (select 1 union all select x + 1 from c where x < 20000000) select count(*) from c; create table sql_lenta (id integer); create trigger sql_despacio after insert on sql_lenta begin select * from despacio; end; create table midas_lenta (id integer); create trigger midas_despacio after insert on midas_lenta begin select * from despacio; end" }, out datos, out error);
+				foreach (KRlIxnonor escritor in new[] { sql, midas })
+					((IContextChannel) typeof(KRlIxnonor).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(escritor)).OperationTimeout = TimeSpan.FromSeconds(1);
+				Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "insert into sql_lenta values (1)" }, out datos, out error)).Message);
+				Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(() => midas.AS_ApplyUpdates("midas_lenta", new object[] { new object[] { 1 } }, -1, out errores, ref propietario)).Message);
+				Assert.Equal(0, lector.EjecutarSQL(new object[] { "select (select count(*) from sql_lenta), (select count(*) from midas_lenta)" }, out datos, out error));
+				Assert.Equal(new object[] { 1L, 1L }, (object[]) ((object[]) datos).Single());
 			}
 		}
 	}
