@@ -263,9 +263,9 @@ namespace KRlIxnonorBD
 			{
 				throw new COMException(ex.Message);
 			}
-			catch (TimeoutException e1)
+			catch (TimeoutException e)
 			{
-				throw new COMException(e1.GetType().FullName + Message);
+				throw new COMException(e.GetType().FullName + Message);
 			}
 			catch (Exception exc)
 			{
@@ -287,7 +287,7 @@ namespace KRlIxnonorBD
 				Object[] valores_in = (Object[]) p_data_in;
 				Object[] v;
 				int re = com.ProgramLogin(valores_in, out v, out p_txtError);
-				p_data_out = (Object) (v);
+				p_data_out = v;
 				return re;
 			}
 			catch (FaultException ex)
@@ -298,13 +298,13 @@ namespace KRlIxnonorBD
 			{
 				// Connection problems are reported through the out parameters with a return of 0
 				// instead of an exception, so InicializaServer does not throw on them.
-				p_data_out = (Object) (0);
+				p_data_out = 0;
 				p_txtError = ex.Message;
 				return 0;
 			}
 			catch (TimeoutException e)
 			{
-				p_data_out = (Object) (0);
+				p_data_out = 0;
 				p_txtError = e.Message;
 				return 0;
 			}
@@ -333,7 +333,7 @@ namespace KRlIxnonorBD
 			{
 				Object[] pArrDataOUT;
 				Int32 iRes = com.Generic(aDataIN, out pArrDataOUT);
-				pDataOUT = (Object) pArrDataOUT;
+				pDataOUT = pArrDataOUT;
 				return iRes;
 			}
 			catch (FaultException ex)
@@ -409,7 +409,7 @@ namespace KRlIxnonorBD
 				Object[] aArrPrograma = (Object[]) pArrPrograma;
 				Object[] pdata;
 				com.BuscarPathProgramaArreglo(aArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pdata);
-				pDataOUT = (Object) (pdata);
+				pDataOUT = pdata;
 			}
 			catch (FaultException ex)
 			{
@@ -434,8 +434,7 @@ namespace KRlIxnonorBD
 			try
 			{
 				Object[] aDataIN = (Object[]) pDataIN;
-				Int32 iRes = com.GenerarRMT(aDataIN);
-				return iRes;
+				return com.GenerarRMT(aDataIN);
 			}
 			catch (FaultException ex)
 			{
@@ -487,7 +486,7 @@ namespace KRlIxnonorBD
 				Object[] aDataIN = (Object[]) pDataIN;
 				Object[] pArrDataOUT;
 				Int32 iRes = com.EjecutarSQL(aDataIN, out pArrDataOUT, out pStError);
-				pDataOUT = (Object) pArrDataOUT;
+				pDataOUT = pArrDataOUT;
 				return iRes;
 			}
 			catch (FaultException ex)
@@ -502,7 +501,7 @@ namespace KRlIxnonorBD
 				Object[] aDataIN = (Object[]) pDataIN;
 				object[] pArrDataOUT;
 				Int32 iRes = com.EjecutarSQL(aDataIN, out pArrDataOUT, out pStError);
-				pDataOUT = (Object) pArrDataOUT;
+				pDataOUT = pArrDataOUT;
 				return iRes;
 			}
 			catch (TimeoutException e)
