@@ -23,7 +23,7 @@ namespace KRlIxnonorBD
 		/// Appended to the exception type name when a timeout or lost connection is reported to the
 		/// COM caller instead of the raw WCF message.
 		/// </summary>
-		string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+		string MensajeSesionExpirada = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 		
 		/// <summary>
 		/// Login input saved by ProgramLogin so InicializaServer can repeat the same login on a
@@ -31,7 +31,7 @@ namespace KRlIxnonorBD
 		/// </summary>
 		private object g_data_in;
 		private object g_data_out;
-		private string g_Txterror;
+		private string g_txtError;
 		
 		/// <summary>
 		/// Connection arguments saved by Set_Appserver so InicializaServer can rebuild the channel
@@ -72,7 +72,7 @@ namespace KRlIxnonorBD
 			catch (TimeoutException e)
 			{
 				// Not retried: the server may already have applied the delta.
-				throw new COMException(e.GetType().FullName + Message);
+				throw new COMException(e.GetType().FullName + MensajeSesionExpirada);
 			}
 			catch (Exception exc)
 			{
@@ -164,7 +164,7 @@ namespace KRlIxnonorBD
 			{
 				// Unlike AS_GetRecords, a timeout here is not retried and is reported as an
 				// expired-session error.
-				throw new COMException(e.GetType().FullName + Message);
+				throw new COMException(e.GetType().FullName + MensajeSesionExpirada);
 			}
 			catch (Exception exc)
 			{
@@ -189,7 +189,7 @@ namespace KRlIxnonorBD
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName + Message);
+				throw new COMException(e.GetType().FullName + MensajeSesionExpirada);
 			}
 			catch (Exception exc)
 			{
@@ -214,7 +214,7 @@ namespace KRlIxnonorBD
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName + Message);
+				throw new COMException(e.GetType().FullName + MensajeSesionExpirada);
 			}
 			catch (Exception exc)
 			{
@@ -239,7 +239,7 @@ namespace KRlIxnonorBD
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName + Message);
+				throw new COMException(e.GetType().FullName + MensajeSesionExpirada);
 			}
 			catch (Exception exc)
 			{
@@ -265,7 +265,7 @@ namespace KRlIxnonorBD
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName + Message);
+				throw new COMException(e.GetType().FullName + MensajeSesionExpirada);
 			}
 			catch (Exception exc)
 			{
@@ -342,11 +342,11 @@ namespace KRlIxnonorBD
 			}
 			catch (CommunicationException e)
 			{
-				throw new COMException(e.GetType().FullName + Message);
+				throw new COMException(e.GetType().FullName + MensajeSesionExpirada);
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName + Message);
+				throw new COMException(e.GetType().FullName + MensajeSesionExpirada);
 			}
 			catch (Exception exc)
 			{
@@ -366,11 +366,11 @@ namespace KRlIxnonorBD
 			}
 			catch (CommunicationException e)
 			{
-				throw new COMException(e.GetType().FullName + "  " + Message);
+				throw new COMException(e.GetType().FullName + "  " + MensajeSesionExpirada);
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName + "  " + Message);
+				throw new COMException(e.GetType().FullName + "  " + MensajeSesionExpirada);
 			}
 			catch (Exception e)
 			{
@@ -390,11 +390,11 @@ namespace KRlIxnonorBD
 			}
 			catch (CommunicationException e)
 			{
-				throw new COMException(e.GetType().FullName + "  " + Message);
+				throw new COMException(e.GetType().FullName + "  " + MensajeSesionExpirada);
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName + "  " + Message);
+				throw new COMException(e.GetType().FullName + "  " + MensajeSesionExpirada);
 			}
 			catch (Exception e)
 			{
@@ -417,11 +417,11 @@ namespace KRlIxnonorBD
 			}
 			catch (CommunicationException e)
 			{
-				throw new COMException(e.GetType().FullName + "  " + Message);
+				throw new COMException(e.GetType().FullName + "  " + MensajeSesionExpirada);
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName + "  " + Message);
+				throw new COMException(e.GetType().FullName + "  " + MensajeSesionExpirada);
 			}
 			catch (Exception e)
 			{
@@ -442,11 +442,11 @@ namespace KRlIxnonorBD
 			}
 			catch (CommunicationException e)
 			{
-				throw new COMException(e.GetType().FullName + "  " + Message);
+				throw new COMException(e.GetType().FullName + "  " + MensajeSesionExpirada);
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName + "  " + Message);
+				throw new COMException(e.GetType().FullName + "  " + MensajeSesionExpirada);
 			}
 			catch (Exception e)
 			{
@@ -467,11 +467,11 @@ namespace KRlIxnonorBD
 			}
 			catch (CommunicationException e)
 			{
-				throw new COMException(e.GetType().FullName + "  " + Message);
+				throw new COMException(e.GetType().FullName + "  " + MensajeSesionExpirada);
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName + "  " + Message);
+				throw new COMException(e.GetType().FullName + "  " + MensajeSesionExpirada);
 			}
 			catch (Exception e)
 			{
@@ -507,7 +507,7 @@ namespace KRlIxnonorBD
 			catch (TimeoutException e)
 			{
 				// Not retried: the server may already have run the SQL.
-				throw new COMException(e.GetType().FullName + "  " + Message);
+				throw new COMException(e.GetType().FullName + "  " + MensajeSesionExpirada);
 			}
 			catch (Exception e)
 			{
@@ -528,8 +528,8 @@ namespace KRlIxnonorBD
 		private void InicializaServer()
 		{
 			Set_Appserver(g_valueA, g_valueB);
-			if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
-				throw new COMException(g_Txterror);
+			if (ProgramLogin(g_data_in, out g_data_out, out g_txtError) == 1)
+				throw new COMException(g_txtError);
 		}
 		
 		public void Set_Appserver(string valueA, string valueB)
