@@ -8,16 +8,16 @@ using System.Xml;
 namespace KactusDiscovery
 {
 	/// <summary>
-	/// Builds the session channel to the application server: valueA is the host and valueB the port
-	/// of net.tcp://valueA:valueB/. The contract requires a session, so it takes NetTcpBinding.
+	/// Builds the session channel to the application server at net.tcp://host:port/. The contract
+	/// requires a session, so it takes NetTcpBinding.
 	/// </summary>
 	public class ServiceWrapper<T>
 	{
 		public T Channel { get; private set; }
 		
-		public ServiceWrapper(string valueA, string valueB)
+		public ServiceWrapper(string host, string port)
 		{
-			ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/"));
+			ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + host + ":" + port + "/"));
 			SerializadorObjetos.Aplicar(factory.Endpoint.Contract);
 			Channel = factory.CreateChannel();
 		}
